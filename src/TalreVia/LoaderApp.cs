@@ -55,9 +55,9 @@ namespace TalreVia
 
                 // Loading into the loader's own context lets the bridge resolve the same Revit API
                 // assemblies the loader already uses.
-                Assembly a = (AssemblyLoadContext.GetLoadContext(typeof(LoaderApp).Assembly)
-                              ?? AssemblyLoadContext.Default).LoadFromAssemblyPath(target);
-                HostType = a.GetType("SolletixRevitBridge.Host", true);
+                Assembly bridge = (AssemblyLoadContext.GetLoadContext(typeof(LoaderApp).Assembly)
+                                   ?? AssemblyLoadContext.Default).LoadFromAssemblyPath(target);
+                HostType = bridge.GetType("SolletixRevitBridge.Host", true);
                 LoadedFrom = target;
                 // A non-empty string returned by Start is kept as a warning, while HostType stays
                 // set so the buttons still work.
