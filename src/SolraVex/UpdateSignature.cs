@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace SolraVex
 {
@@ -61,7 +62,7 @@ namespace SolraVex
             using (SHA256 sha = SHA256.Create())
             {
                 byte[] hash = sha.ComputeHash(data);
-                System.Text.StringBuilder b = new System.Text.StringBuilder(hash.Length * 2);
+                StringBuilder b = new StringBuilder(hash.Length * 2);
                 foreach (byte h in hash) b.Append(h.ToString("x2"));
                 return b.ToString();
             }
